@@ -79,7 +79,7 @@ public class Scene
 
         GameObject view = Child(player, "FieldOfView", Vector3.zero);
         FieldOfView fov = view.AddComponent<FieldOfView>();
-        fov.viewRadius = 15;
+        fov.viewRadius = 20;
         fov.viewAngle = 90;
         fov.meshResolution = 0.5f;
         fov.EdgeResolveItterations = 4;
