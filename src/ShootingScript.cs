@@ -114,11 +114,9 @@ public class ShootingScript : NetworkBehaviour
 
     IEnumerator FireRate(int gun)
     {
-        // The wait uses the gun that fired, but the flag is read through SelGun at each step; if
-        // the gun changes mid-wait, a different gun's flag is restored.
-        Guns[SelGun].CanShoot = false;
+        Guns[gun].CanShoot = false;
         yield return new WaitForSeconds(Guns[gun].Interval);
-        Guns[SelGun].CanShoot = true;
+        Guns[gun].CanShoot = true;
     }
 
     [ClientRpc]
