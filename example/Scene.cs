@@ -9,20 +9,15 @@ public class Scene
 {
     public const int Ground = 8, Obstacle = 9, PlayerLayer = 10, DroneLayer = 11;
 
-    public readonly GameObject Wall, Rig, Camera, BulletPrefab, Player, Drone;
+    public readonly GameObject Rig, Camera, BulletPrefab, Player, Drone;
     public readonly FieldOfView View;
     public readonly GameObject[] Markers = new GameObject[26];
-    readonly GameObject bloodEffect, playerDeathEffect, damageEffect, droneDeathEffect;
 
     public Scene()
     {
         Engine.Reset();
-        bloodEffect = Effect("BloodEffect");
-        playerDeathEffect = Effect("PlayerDeathEffect");
-        damageEffect = Effect("DamageEffect");
-        droneDeathEffect = Effect("DroneDeathEffect");
         Box("Ground", Ground, new Vector3(0, -0.5f, 0), new Vector3(100, 1, 100));
-        Wall = Box("Wall", Obstacle, new Vector3(0, 1.5f, 20), new Vector3(6, 3, 1));
+        Box("Wall", Obstacle, new Vector3(0, 1.5f, 20), new Vector3(6, 3, 1));
 
         Rig = new GameObject("CameraRig");
         CameraFollower follower = Rig.AddComponent<CameraFollower>();
@@ -35,15 +30,14 @@ public class Scene
         Camera.AddComponent<Camera>();
         Camera.AddComponent<CameraShaker>();
 
-        BulletPrefab = new GameObject("Bullet");
-        BulletPrefab.SetActive(false);
+        BulletPrefab = Prefab("Bullet");
         SphereCollider bulletCollider = BulletPrefab.AddComponent<SphereCollider>();
         bulletCollider.radius = 0.1f;
         bulletCollider.isTrigger = true;
         BulletPrefab.AddComponent<NetworkIdentity>();
         BulletScript bullet = BulletPrefab.AddComponent<BulletScript>();
         bullet.rigidBody = BulletPrefab.AddComponent<Rigidbody>();
-        bullet.HitEffect = Effect("HitEffect");
+        bullet.HitEffect = Prefab("HitEffect");
         bullet.RecoilPower = 5;
         bullet.RecoilTime = 0.2f;
 
@@ -56,7 +50,7 @@ public class Scene
         Input.mousePosition = new Vector3(400, 300, 0);
     }
 
-    /// <summary>A player with its two guns and its field of view, not yet spawned.</summary>
+    // A player with its two guns and its field of view, not yet spawned.
     public GameObject NewPlayer(Vector3 position)
     {
         GameObject player = Body("Player", PlayerLayer, position);
@@ -65,8 +59,8 @@ public class Scene
         script.rb = player.AddComponent<Rigidbody>();
         script.HitLayer = 1 << Ground;
         script.Visor = Child(player, "Visor", new Vector3(0, 0.3f, 0.3f));
-        script.BloodEffect = bloodEffect;
-        script.DeathEffect = playerDeathEffect;
+        script.BloodEffect = Prefab("BloodEffect");
+        script.DeathEffect = Prefab("PlayerDeathEffect");
         script.NI = player.GetComponent<NetworkIdentity>();
 
         ShootingScript shooting = player.AddComponent<ShootingScript>();
@@ -98,18 +92,16 @@ public class Scene
         agent.speed = 3;
         agent.stoppingDistance = 2;
         AIDroneScript script = drone.AddComponent<AIDroneScript>();
-        script.Speed = 3;
         script.Pathing = true;
         script.ReachDistance = 3.1f;
         script.DetectRange = 10;
         script.TargetMask = 1 << PlayerLayer;
-        script.Interval = 1;
         script.Muzzle = Child(drone, "Muzzle", new Vector3(0, 0, 0.6f));
         script.Gun = NewGun(drone, "DroneGun", 10, 1, 1, new Vector3(0, 0, 0.8f));
         script.NI = drone.GetComponent<NetworkIdentity>();
         script.Health = 50;
-        script.DeathEffect = droneDeathEffect;
-        script.DamageEffect = damageEffect;
+        script.DeathEffect = Prefab("DroneDeathEffect");
+        script.DamageEffect = Prefab("DamageEffect");
         script.Targets = new Transform[Markers.Length];
         for (int i = 0; i < Markers.Length; i++)
         {
@@ -137,7 +129,7 @@ public class Scene
     {
         var body = new GameObject(tag) { tag = tag, layer = layer };
         body.transform.position = position;
-        body.AddComponent<SphereCollider>().radius = 0.5f;
+        body.AddComponent<SphereCollider>();
         body.AddComponent<NetworkIdentity>();
         return body;
     }
@@ -158,11 +150,11 @@ public class Scene
         return child;
     }
 
-    /// <summary>An empty placeholder for an effect prefab: there is no art.</summary>
-    static GameObject Effect(string name)
+    // An inactive object kept out of play; the effects are empty placeholders, as there is no art.
+    static GameObject Prefab(string name)
     {
-        var effect = new GameObject(name);
-        effect.SetActive(false);
-        return effect;
+        var prefab = new GameObject(name);
+        prefab.SetActive(false);
+        return prefab;
     }
 }

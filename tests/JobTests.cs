@@ -151,12 +151,13 @@ public class JobTests
     {
         Engine.Run(0.1f);
         Place(s.Drone.transform.position + s.Drone.transform.forward * 4);
-        Input.Horizontal = 1;
         Until(() => Player.Health < 100, 3);
         Assert.Equal(90, Player.Health);
         Assert.Equal(1, Count("BloodEffect(Clone)"));
         Vector3 before = s.Player.transform.position;
+        Input.Horizontal = 1;
         Engine.Step();
+        Input.Horizontal = 0;
         Assert.True(Player.RecoilMode);
         Assert.True(Vector3.Distance(before + Player.RecoilDir * 5 * Time.deltaTime, s.Player.transform.position) < 1e-3f);
         Engine.Run(0.2f);
@@ -171,7 +172,7 @@ public class JobTests
     public void DroneHitOnlyByPlayersBulletsDiesWithAShake()
     {
         Engine.Step();
-        s.Drone.transform.position = new Vector3(0, 1, 4);
+        s.Drone.transform.position = new Vector3(0, 1, 2);
         Press(null);
         Until(() => Drone.Health < 50, 1);
         Assert.Equal(40, Drone.Health);
@@ -185,6 +186,7 @@ public class JobTests
 
         Drone.Health = 10;
         Engine.Run(0.5f);
+        s.Drone.transform.position = new Vector3(0, 1, 2);
         Press(null);
         Until(() => !s.Drone, 1);
         Assert.Equal(1, Count("DroneDeathEffect(Clone)"));

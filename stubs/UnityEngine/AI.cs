@@ -5,7 +5,7 @@ namespace UnityEngine.AI
 {
     public class NavMeshAgent : Behaviour
     {
-        public float speed = 3.5f;
+        public float speed;
         public float stoppingDistance;
         Vector3? destination;
 

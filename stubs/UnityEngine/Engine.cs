@@ -24,7 +24,7 @@ namespace UnityEngine
 
         static bool Due(float at) => at <= Time.time + 1e-4f;
 
-        /// <summary>Runs the routine to its next yield; false when it has ended.</summary>
+        // False when the routine has ended.
         internal static bool Advance(Routine r)
         {
             if (!r.steps.MoveNext())
@@ -42,7 +42,7 @@ namespace UnityEngine
 
         static void CallAll(string method)
         {
-            foreach (Behaviour b in Behaviours())
+            foreach (Behaviour b in Active<Behaviour>())
             {
                 if (b.started)
                 {
@@ -54,9 +54,6 @@ namespace UnityEngine
         internal static List<T> Active<T>() =>
             Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<T>()).ToList();
 
-        static List<Behaviour> Behaviours() => Active<Behaviour>();
-
-        /// <summary>Starts a new, empty scene at time 0.</summary>
         public static void Reset()
         {
             Objects.Clear();
@@ -66,15 +63,12 @@ namespace UnityEngine
             frame = 0;
             Time.time = 0;
             Input.Horizontal = Input.Vertical = 0;
-            Input.mousePosition = Vector3.zero;
         }
 
-        /// <summary>One frame: Start, FixedUpdate, physics, Update, due Invokes and coroutines,
-        /// LateUpdate, then the objects due to be destroyed go and the presses end.</summary>
         public static void Step()
         {
             Time.time = ++frame * Time.deltaTime;
-            foreach (Behaviour b in Behaviours().Where(b => !b.started))
+            foreach (Behaviour b in Active<Behaviour>().Where(b => !b.started))
             {
                 b.started = true;
                 Call(b, "Start");
@@ -103,7 +97,6 @@ namespace UnityEngine
             Input.KeyDown = null;
         }
 
-        /// <summary>Runs frames for the given seconds.</summary>
         public static void Run(float seconds)
         {
             for (int i = 0; i < MathF.Round(seconds / Time.deltaTime); i++)

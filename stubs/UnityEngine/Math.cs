@@ -29,15 +29,13 @@ namespace UnityEngine
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 
-        /// <summary>The angle between the two directions in degrees, 0 when either is zero.</summary>
         public static float Angle(Vector3 from, Vector3 to)
         {
             float lengths = from.magnitude * to.magnitude;
             return lengths < 1e-10f ? 0 : MathF.Acos(Math.Clamp(Dot(from, to) / lengths, -1, 1)) / Mathf.Deg2Rad;
         }
 
-        /// <summary>Turns a's direction toward b's by the share t of the angle between them, and
-        /// interpolates the length between theirs.</summary>
+        // Turns the direction by the share t of the angle, and interpolates the length.
         public static Vector3 Slerp(Vector3 a, Vector3 b, float t)
         {
             t = Math.Clamp(t, 0, 1);
@@ -59,7 +57,7 @@ namespace UnityEngine
         public static Quaternion identity => new Quaternion(N.Quaternion.Identity);
         internal Quaternion inverse => new Quaternion(N.Quaternion.Inverse(q));
 
-        /// <summary>Degrees about z, then x, then y, as Unity orders them.</summary>
+        // About z, then x, then y.
         public static Quaternion Euler(float x, float y, float z) =>
             new Quaternion(N.Quaternion.CreateFromYawPitchRoll(y * Mathf.Deg2Rad, x * Mathf.Deg2Rad, z * Mathf.Deg2Rad));
 
@@ -84,9 +82,9 @@ namespace UnityEngine
     public static class Random
     {
         static readonly System.Random random = new System.Random();
-        /// <summary>From min up to, but not including, max.</summary>
+        // Excludes max.
         public static int Range(int min, int max) => random.Next(min, max);
-        /// <summary>From min to max, both included.</summary>
+        // Includes max.
         public static float Range(float min, float max) => min + (max - min) * random.Next(0x1000001) / 0x1000000;
     }
 
@@ -121,6 +119,5 @@ namespace UnityEngine
     public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
     public class HideInInspector : Attribute { }
 
-    /// <summary>A bare type: FieldOfView only names it in a using static directive.</summary>
     public class ParticleSystem { }
 }

@@ -2,6 +2,7 @@
 // (with a parent, no scale), Camera, Input, Mesh and MeshFilter. Only what the scripts and the host use.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
@@ -20,15 +21,14 @@ namespace UnityEngine
         public override bool Equals(object o) => base.Equals(o);
         public override int GetHashCode() => base.GetHashCode();
 
-        /// <summary>An active copy of a prefab GameObject, named Name(Clone), at the given pose. Fields of
-        /// the copied components that pointed at the prefab or its components point at the copy's.</summary>
+        // An active copy of a prefab, whose fields that pointed into the prefab point into the copy.
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             GameObject prefab = original as GameObject;
             GameObject copy = new GameObject(prefab.name + "(Clone)") { tag = prefab.tag, layer = prefab.layer };
             copy.transform.position = position;
             copy.transform.rotation = rotation;
-            var map = new System.Collections.Generic.Dictionary<object, object> { [prefab] = copy, [prefab.transform] = copy.transform };
+            var map = new Dictionary<object, object> { [prefab] = copy, [prefab.transform] = copy.transform };
             foreach (Component c in prefab.components.Where(c => c is not Transform))
             {
                 Component k = (Component)c.MemberwiseClone();
@@ -49,7 +49,6 @@ namespace UnityEngine
             return copy as T;
         }
 
-        /// <summary>The object goes at the end of the frame that is due after the given seconds.</summary>
         public static void Destroy(Object obj, float t = 0) => Engine.doomed.Add((obj, Time.time + t));
 
         public static T FindObjectOfType<T>() where T : Object =>
@@ -61,7 +60,7 @@ namespace UnityEngine
         public string tag = "Untagged";
         public int layer;
         public Transform transform;
-        internal readonly System.Collections.Generic.List<Component> components = new System.Collections.Generic.List<Component>();
+        internal readonly List<Component> components = new List<Component>();
 
         public GameObject(string name)
         {
@@ -100,7 +99,6 @@ namespace UnityEngine
     {
         public static void print(object message) => Console.WriteLine(message);
 
-        /// <summary>Calls the named method of this script after the given seconds.</summary>
         public void Invoke(string methodName, float time) => StartCoroutine(Later(methodName, time));
 
         IEnumerator Later(string methodName, float time)
@@ -109,7 +107,6 @@ namespace UnityEngine
             Engine.Call(this, methodName);
         }
 
-        /// <summary>Runs the routine to its first yield now, and the rest as its waits end.</summary>
         public void StartCoroutine(IEnumerator routine)
         {
             var r = new Engine.Routine { owner = this, steps = routine };
@@ -135,7 +132,6 @@ namespace UnityEngine
         internal Vector3 localPosition;
         Quaternion localRotation = Quaternion.identity;
 
-        /// <summary>Setting the parent keeps the world pose; children follow it afterwards.</summary>
         public Transform parent
         {
             get => parentTransform;
@@ -156,7 +152,6 @@ namespace UnityEngine
 
         public Vector3 forward => rotation * Vector3.forward;
 
-        /// <summary>Degrees from 0 to 360 about x, y and z.</summary>
         public Vector3 eulerAngles
         {
             get
@@ -167,7 +162,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Turns by the given degrees about its own axes.</summary>
         public void Rotate(float x, float y, float z) => rotation = rotation * Quaternion.Euler(x, y, z);
 
         public void LookAt(Vector3 point)
@@ -183,12 +177,11 @@ namespace UnityEngine
         public Vector3 InverseTransformPoint(Vector3 point) => rotation.inverse * (point - position);
     }
 
-    /// <summary>A camera that renders nothing; it only turns screen points into rays.</summary>
     public class Camera : Behaviour
     {
         public static Camera main => Engine.Objects.FirstOrDefault(o => o.tag == "MainCamera" && o.activeInHierarchy)?.GetComponent<Camera>();
 
-        /// <summary>For an 800 x 600 screen, (0, 0) at its bottom left, with a 60 degree vertical field of view.</summary>
+        // An 800 x 600 screen, (0, 0) at the bottom left, with a 60 degree vertical field of view.
         public Ray ScreenPointToRay(Vector3 pos)
         {
             float perPixel = MathF.Tan(30 * Mathf.Deg2Rad) / 300;
@@ -196,7 +189,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Keyboard and mouse, as the host sets them; presses last one frame.</summary>
+    // Keyboard and mouse as the host sets them; presses last one frame.
     public static class Input
     {
         public static float Horizontal, Vertical;
@@ -209,7 +202,6 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => KeyDown == key;
     }
 
-    /// <summary>Mesh data only; nothing renders it.</summary>
     public class Mesh : Object
     {
         public Vector3[] vertices = new Vector3[0];
@@ -221,7 +213,7 @@ namespace UnityEngine
             triangles = new int[0];
         }
 
-        // With no renderer, nothing reads normals.
+        // No renderer reads normals.
         public void RecalculateNormals() { }
     }
 

@@ -15,7 +15,6 @@ namespace UnityEngine
     {
         public bool isTrigger;
         internal abstract Vector3 ClosestPoint(Vector3 point);
-        /// <summary>The distance along the unit direction at which the ray enters this collider.</summary>
         internal abstract bool Cast(Vector3 origin, Vector3 direction, out float distance);
         internal bool Contains(Vector3 point) => Vector3.Distance(ClosestPoint(point), point) < 1e-5f;
     }
@@ -39,7 +38,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A box of the given size centred on its position, not turned with its rotation.</summary>
+    // Axis-aligned, centred on its position.
     public class BoxCollider : Collider
     {
         public Vector3 size = new Vector3(1, 1, 1);
@@ -81,7 +80,7 @@ namespace UnityEngine
         static IEnumerable<Collider> Colliders(int layerMask) =>
             Engine.Active<Collider>().Where(c => (layerMask >> c.gameObject.layer & 1) != 0);
 
-        /// <summary>The nearest collider on the ray within maxDistance; one that holds the ray's start is not hit.</summary>
+        // The nearest hit; a collider that holds the ray's start is not hit.
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask = -1)
         {
             hitInfo = default;
@@ -110,8 +109,7 @@ namespace UnityEngine
             a is SphereCollider s ? Vector3.Distance(b.ClosestPoint(s.transform.position), s.transform.position) <= s.radius
             : b is SphereCollider && Touch(b, a);
 
-        /// <summary>Moves the bodies, then calls OnTriggerEnter on both sides of each pair of a trigger
-        /// and a non-trigger collider that has just begun to overlap.</summary>
+        // Moves the bodies, then tells both sides of each trigger and non-trigger pair that begins to overlap.
         internal static void Simulate()
         {
             foreach (Rigidbody body in Engine.Active<Rigidbody>())
