@@ -55,7 +55,7 @@ string Status()
     var drone = scene.Drone.GetComponent<AIDroneScript>();
     FieldOfView fov = scene.View;
     string playerPart = scene.Player
-        ? $"player={Vector(player.transform.position)} yaw={player.transform.eulerAngles.y:0} hp={player.Health} gun={scene.Player.GetComponent<ShootingScript>().SelGun} recoil={player.RecoilMode}"
+        ? $"player={Vector(player.transform.position)} yaw={Mathf.RoundToInt(player.transform.eulerAngles.y) % 360} hp={player.Health} gun={scene.Player.GetComponent<ShootingScript>().SelGun} recoil={player.RecoilMode}"
         : "player=dead";
     string dronePart = scene.Drone ? $"drone={Vector(drone.transform.position)} hp={drone.Health} pathing={drone.Pathing}" : "drone=dead";
     int bullets = Engine.Objects.Count(o => o.activeSelf && o.GetComponent<BulletScript>() != null);
