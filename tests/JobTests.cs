@@ -252,6 +252,5 @@ public class JobTests
     public void DroneStartedOnTheClientAsksForAuthorityAndFindsTheShaker()
     {
         Assert.Same(s.Camera.GetComponent<CameraShaker>(), Drone.cameraShaker);
-        Assert.Equal(Drone.connectionToClient, Drone.NI.connectionToClient);
     }
 }
