@@ -51,8 +51,7 @@ namespace UnityEngine
 
         public static void Destroy(Object obj, float t = 0) => Engine.doomed.Add((obj, Time.time + t));
 
-        public static T FindObjectOfType<T>() where T : Object =>
-            Engine.Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<T>()).FirstOrDefault();
+        public static T FindObjectOfType<T>() where T : Object => Engine.Active<T>().FirstOrDefault();
     }
 
     public class GameObject : Object
