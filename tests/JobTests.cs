@@ -16,6 +16,7 @@ public class JobTests
     AIDroneScript Drone => s.Drone.GetComponent<AIDroneScript>();
 
     static int Count(string name) => Engine.Objects.Count(o => o.activeSelf && o.name == name);
+    // A key, or with null the left mouse button, down for one frame.
     static void Press(KeyCode? key)
     {
         Input.LeftButtonDown = key == null;
