@@ -178,7 +178,7 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public static Camera main => Engine.Objects.FirstOrDefault(o => o.tag == "MainCamera" && o.activeInHierarchy)?.GetComponent<Camera>();
+        public static Camera main => Engine.Active<Camera>().FirstOrDefault(c => c.gameObject.tag == "MainCamera");
 
         // An 800 x 600 screen, (0, 0) at the bottom left, with a 60 degree vertical field of view.
         public Ray ScreenPointToRay(Vector3 pos)
