@@ -61,7 +61,7 @@ public class AIDroneScript : NetworkBehaviour
         if(CurrentTarget >= Targets.Length)
         {
             CurrentTarget = 0;
-            CurrentTarget += Random.Range(0, 26);
+            CurrentTarget += Random.Range(0, Targets.Length);
         }
         // The agent is fetched only on the server, so NMA stays null on clients and the movement
         // methods must not run there.
@@ -106,7 +106,7 @@ public class AIDroneScript : NetworkBehaviour
             if (CurrentTarget >= Targets.Length)
             {
                 CurrentTarget = 0;
-                CurrentTarget += Random.Range(0, 26);
+                CurrentTarget += Random.Range(0, Targets.Length);
             }
         }
         NMA.SetDestination(Targets[CurrentTarget].position);

@@ -77,6 +77,7 @@ public class BulletScript : NetworkBehaviour
                 {
                     CanDamage = false;
                     co.gameObject.GetComponent<AIDroneScript>().RpcGetDamaged(DamageAmount);
+                    NetworkServer.Destroy(gameObject);
                 }
             }
             

@@ -22,7 +22,7 @@ public class CameraFollower : MonoBehaviour
         {
             // The lerp factor is Speed times the step time, so for example Speed 5 at 0.02 s
             // closes 10% of the gap per step.
-            transform.position = Vector3.Slerp(transform.position, Target.transform.position + Offset, Speed * Time.deltaTime);
+            transform.position = Vector3.Lerp(transform.position, Target.transform.position + Offset, Speed * Time.deltaTime);
         }
         
     }

@@ -130,7 +130,7 @@ public class PlayerScript : NetworkBehaviour
 
     public void Death()
     {
-        Destroy(Instantiate(BloodEffect, transform.position, Quaternion.identity), 10);
+        Destroy(Instantiate(DeathEffect, transform.position, Quaternion.identity), 10);
         Destroy(gameObject);
     }
 

@@ -36,7 +36,10 @@ public class ShootingScript : NetworkBehaviour
 
     void Update()
     {
-        // Input is read on every instance of this script, with no local-player check.
+        if(!isLocalPlayer)
+        {
+            return;
+        }
         if(Input.GetMouseButtonDown(0))
         {
             CmdFire();
@@ -99,6 +102,11 @@ public class ShootingScript : NetworkBehaviour
         if (gun < 0 || gun >= Guns.Length)
         {
             return;
+        }
+        // A server with no local client runs no client RPC, so it selects the gun here.
+        if (isServerOnly)
+        {
+            SelGun = gun;
         }
         RpcChangeGun(gun);
     }

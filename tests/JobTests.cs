@@ -92,6 +92,8 @@ public class JobTests
     [Fact]
     public void FireSpawnsBurstBulletsPerMuzzleOncePerInterval()
     {
+        // A remote player's copy takes no input here.
+        NetworkServer.Spawn(s.NewPlayer(new Vector3(5, 1, 5)));
         Engine.Step();
         Press(null);
         Assert.Equal(1, Count("Bullet(Clone)"));
@@ -205,6 +207,11 @@ public class JobTests
         Until(() => Drone.CurrentTarget != first, 10);
         Assert.NotEqual(first, Drone.CurrentTarget);
         Assert.True(Drone.Pathing);
+        // With fewer than 26 waypoints, each pick stays among them.
+        Drone.Targets = s.Markers.Take(2).Select(m => m.transform).ToArray();
+        Drone.CurrentTarget = 0;
+        Engine.Run(5);
+        Assert.InRange(Drone.CurrentTarget, 0, 1);
     }
 
     [Fact]

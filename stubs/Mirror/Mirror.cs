@@ -25,6 +25,8 @@ namespace Mirror
         public uint netId => identity.netId;
         public bool isServer => identity.isServer;
         public bool isLocalPlayer => identity.isLocalPlayer;
+        // In host mode the server's objects are on the local client too.
+        public bool isServerOnly => false;
         public NetworkConnectionToClient connectionToClient => identity.connectionToClient;
 
         public virtual void OnStartServer() { }

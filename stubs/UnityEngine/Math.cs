@@ -35,18 +35,7 @@ namespace UnityEngine
             return lengths < 1e-10f ? 0 : MathF.Acos(Math.Clamp(Dot(from, to) / lengths, -1, 1)) / Mathf.Deg2Rad;
         }
 
-        // Turns the direction by the share t of the angle, and interpolates the length.
-        public static Vector3 Slerp(Vector3 a, Vector3 b, float t)
-        {
-            t = Math.Clamp(t, 0, 1);
-            float la = a.magnitude, lb = b.magnitude, angle = Angle(a, b) * Mathf.Deg2Rad;
-            if (la < 1e-5f || lb < 1e-5f || MathF.Sin(angle) < 1e-5f)
-            {
-                return a + (b - a) * t;
-            }
-            Vector3 dir = (a.normalized * MathF.Sin((1 - t) * angle) + b.normalized * MathF.Sin(t * angle)) * (1 / MathF.Sin(angle));
-            return dir * (la + (lb - la) * t);
-        }
+        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Math.Clamp(t, 0, 1);
     }
 
     public struct Quaternion
