@@ -182,7 +182,7 @@ public class AIDroneScript : NetworkBehaviour
 
             for (int l = 0; l < Gun.Burst; l++)
             {
-                var bullet = (GameObject)Instantiate(
+                var bullet = Instantiate(
                     Gun.Bullet,
                     Gun.Muzzle[i].transform.position,
                     Gun.Muzzle[i].transform.rotation);

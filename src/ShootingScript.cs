@@ -69,7 +69,7 @@ public class ShootingScript : NetworkBehaviour
 
                 for (int l = 0; l < Guns[SelGun].Burst; l++)
                 {
-                    var bullet = (GameObject)Instantiate(
+                    var bullet = Instantiate(
                     Guns[SelGun].Bullet,
                     Guns[SelGun].Muzzle[i].transform.position,
                     Guns[SelGun].Muzzle[i].transform.rotation);
